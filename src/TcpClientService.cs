@@ -32,6 +32,7 @@ namespace AGBWin
 
         private async Task ConnectLoopAsync(CancellationToken ct)
         {
+            await Task.Yield(); // raise no event before the creator subscribes
             while (!ct.IsCancellationRequested)
             {
                 try
