@@ -17,6 +17,8 @@ public class MainFormTests : IDisposable
 
     private string[] Log => _form.Controls.OfType<TextBox>().Single().Lines;
 
+    private int Connects => Log.Count(l => l.StartsWith("[TCP] Connected"));
+
     private void Start(string settings)
     {
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -38,7 +40,7 @@ public class MainFormTests : IDisposable
     {
         for (var end = DateTime.Now.AddSeconds(15); !done(); Thread.Sleep(10))
         {
-            Assert.True(DateTime.Now < end, "timed out");
+            Assert.True(DateTime.Now < end);
             Application.DoEvents();
         }
     }
@@ -60,7 +62,7 @@ public class MainFormTests : IDisposable
         File.Delete(AppConfig.Path);
         Click("Save");
         Assert.Equal(1, AppConfig.Load().LogMaxLines);
-        Send("junk");
+        Wait(() => Connects == 1);
         Send(2, 1402500);
         Wait(() => Log.Contains("[AG] C1|port set 2 band=5"));
         Assert.Single(Log);
@@ -72,9 +74,9 @@ public class MainFormTests : IDisposable
     public void ConnectsAndReconnects()
     {
         Start("");
-        Wait(() => Log.Count(l => l.StartsWith("[TCP] Connected")) == 1);
+        Wait(() => Connects == 1);
         Click("Reconnect");
-        Wait(() => Log.Count(l => l.StartsWith("[TCP] Connected")) == 2);
+        Wait(() => Connects == 2);
     }
 
     [Fact]
