@@ -56,9 +56,9 @@ namespace AGBWin
         {
             try
             {
-                var x = XDocument.Parse(text).Element("RadioInfo");
-                var radioNr = (int)x.Element("RadioNr");
-                var mhz = (double)x.Element("Freq") / 100000; // Freq is in tens of Hz
+                var info = XDocument.Parse(text).Element("RadioInfo");
+                var radioNr = (int)info.Element("RadioNr");
+                var mhz = (double)info.Element("Freq") / 100000; // Freq is in tens of Hz
                 var ip = sender.Address.ToString();
                 var port = !_config.UseIpRadioMapping ? radioNr : ip == _config.Radio1Ip ? 1 : ip == _config.Radio2Ip ? 2 : 0;
                 var band = _bands.FirstOrDefault(b => mhz >= b.Start && mhz <= b.Stop).Id;
